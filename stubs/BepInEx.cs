@@ -124,7 +124,6 @@ namespace BepInEx.Configuration
 
         public override bool Equals(object obj) { var d = obj as ConfigDefinition; return d != null && d.Section == Section && d.Key == Key; }
         public override int GetHashCode() { return (Section + "\n" + Key).GetHashCode(); }
-        public override string ToString() { return "[" + Section + "] " + Key; }
     }
 
     public class ConfigDescription
