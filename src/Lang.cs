@@ -123,7 +123,7 @@ namespace ShopkeeperMood
         }
 
         /// <summary>
-        /// Each Id must match the id passed to LangHost.B or BindMode and, where present, the key
+        /// Each Id must match the id passed to LangHost.Bind or BindMode and, where present, the key
         /// in LangHost.Legacy.
         /// </summary>
         internal static readonly Row[] Rows = {

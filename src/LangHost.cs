@@ -25,7 +25,7 @@ namespace ShopkeeperMood
             { {"mode","Mode"}, {"key","CycleKey"}, {"toast","ShowToast"} };
 
         /// <summary>
-        /// Must run before any B or BindMode call: they need the config file, and Lang.Idx reads
+        /// Must run before any Bind or BindMode call: they need the config file, and Lang.Idx reads
         /// the language entry bound here.
         /// </summary>
         public static void Init(ConfigFile c)
@@ -44,7 +44,7 @@ namespace ShopkeeperMood
         /// Binds a row under its current-language section and name. The saved text is looked up
         /// before Bind, which takes an orphan with a matching definition out of OrphanedEntries.
         /// </summary>
-        public static ConfigEntry<T> B<T>(string id, T def, AcceptableValueBase range = null)
+        public static ConfigEntry<T> Bind<T>(string id, T def, AcceptableValueBase range = null)
         {
             Lang.Row r = Lang.Find(id);
             int li = Lang.Idx;

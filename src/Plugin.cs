@@ -40,11 +40,11 @@ namespace ShopkeeperMood
             Log = Logger;
             LangHost.Init(Config);
             Mode = LangHost.BindMode(Mood.AlwaysDiscount);
-            CycleKey = LangHost.B("key", KeyCode.F5);
-            ShowToast = LangHost.B("toast", true);
-            RefuseAngry = LangHost.B("angry", true);
+            CycleKey = LangHost.Bind("key", KeyCode.F5);
+            ShowToast = LangHost.Bind("toast", true);
+            RefuseAngry = LangHost.Bind("angry", true);
             // The refusal limit is kept within 1 to 10.
-            RefuseLimit = LangHost.B("limit", 3, new AcceptableValueRange<int>(1, 10));
+            RefuseLimit = LangHost.Bind("limit", 3, new AcceptableValueRange<int>(1, 10));
             LangHost.Finish();
 
             _harmony = new Harmony(Guid);
