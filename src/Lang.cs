@@ -43,20 +43,19 @@ namespace ShopkeeperMood
                 try { _autoCode = (SemiFunc.LocaleGetCode() ?? "en").ToLowerInvariant(); }
                 catch { _autoCode = "en"; }
             }
-            string c = _autoCode;
             // Prefix match, so regional codes such as "zh-tw" still map; the returned numbers must
             // follow the column order of the tables.
-            if (c.StartsWith("zh")) return 1;
-            if (c.StartsWith("ja")) return 2;
-            if (c.StartsWith("ko")) return 3;
-            if (c.StartsWith("vi")) return 4;
+            if (_autoCode.StartsWith("zh")) return 1;
+            if (_autoCode.StartsWith("ja")) return 2;
+            if (_autoCode.StartsWith("ko")) return 3;
+            if (_autoCode.StartsWith("vi")) return 4;
             return En;
         }
         /// <summary>
         /// Text for the current language, falling back to the English one when that column is
         /// missing or empty: Pick("A", "B") with index 3 gives "A".
         /// </summary>
-        public static string Pick(params string[] v) { int i = Idx; return i < v.Length && !string.IsNullOrEmpty(v[i]) ? v[i] : v[0]; }
+        public static string Pick(params string[] v) { int i = Idx; return i < v.Length && !string.IsNullOrEmpty(v[i]) ? v[i] : v[En]; }
         public static string HostOnly { get { return Pick("Host only", "只有主机可以切换", "ホストのみ切り替え可能", "호스트만 전환할 수 있습니다", "Chỉ chủ phòng mới đổi được"); } }
         public static string Title { get { return Pick("Shop robot", "商店机器人", "ショップロボット", "상점 로봇", "Robot cửa hàng"); } }
 

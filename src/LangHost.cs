@@ -164,7 +164,7 @@ namespace ShopkeeperMood
                     // Only the mode's acceptable values depend on the language; other entries keep
                     // their range.
                     var range = kv.Key == "mode"
-                        ? (AcceptableValueBase)new AcceptableValueList<string>(Lang.ModeNameList())
+                        ? new AcceptableValueList<string>(Lang.ModeNameList())
                         : e.Description?.AcceptableValues;
                     // Definition and Description are written through their backing fields;
                     // SetBacking throws when one is missing, and the catch below ends the switch.
