@@ -93,7 +93,6 @@ namespace BepInEx.Configuration
                 OrphanedEntries.Remove(def);
             }
             Entries[def] = e;
-            Save();
             return e;
         }
 
